@@ -18,7 +18,7 @@ namespace NS_Vegeta
     [R2APISubmoduleDependency(new string[] { "SurvivorAPI", "LoadoutAPI", "EntityAPI", "EffectAPI", "AssetPlus", "PrefabAPI", "CommandHelper" })]
     [BepInDependency("com.Talnetix.KingModUtilities", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api", BepInDependency.DependencyFlags.HardDependency)]
-    public class VegetaCharacterMainPlugin : BaseUnityPlugin
+    public class VegetaPlugin : BaseUnityPlugin
     {
         // Display name only; BepInEx identifies the plugin by MOD_UID.
         public const string MOD_NAME = "VegetaMod";

@@ -204,8 +204,17 @@ namespace RoR2
 
     public class InputBankTest : MonoBehaviour
     {
-        public struct ButtonState { public bool down; }
+        public struct ButtonState { public bool down, justPressed; }
         public ButtonState skill1, skill2, skill3, skill4, jump;
+
+        /// <summary>A button pressed or released by the player; a press is fresh until the frame ends.</summary>
+        public void SetButton(string slot, bool down)
+        {
+            ButtonState state = new ButtonState { down = down, justPressed = down };
+            if (slot == "skill1") skill1 = state; else if (slot == "skill2") skill2 = state; else if (slot == "skill3") skill3 = state; else if (slot == "skill4") skill4 = state; else jump = state;
+        }
+
+        void LateUpdate() { skill1.justPressed = skill2.justPressed = skill3.justPressed = skill4.justPressed = jump.justPressed = false; }
         public Vector3 aimDirection = Vector3.forward;
         public Vector3 moveVector;
         public Vector3 aimOrigin => transform.position + Vector3.up;
@@ -261,6 +270,8 @@ namespace KinematicCharacterController
 {
     public class KinematicCharacterMotor : MonoBehaviour
     {
+        public bool collisionsEnabled = true;
+
         public void ForceUnground() => GetComponent<RoR2.CharacterMotor>().isGrounded = false;
         public void SetPosition(Vector3 position) => transform.position = position;
     }

@@ -83,10 +83,16 @@ namespace EntityStates
             Vector3 move = input.moveVector * characterBody.moveSpeed;
             characterMotor.velocity = new Vector3(move.x, characterMotor.velocity.y, move.z);
             if (input.moveVector.sqrMagnitude > 0f) characterDirection.moveVector = input.moveVector;
-            if (input.skill1.down) skills.primary?.ExecuteIfReady();
-            if (input.skill2.down) skills.secondary?.ExecuteIfReady();
-            if (input.skill3.down) skills.utility?.ExecuteIfReady();
-            if (input.skill4.down) skills.special?.ExecuteIfReady();
+            Execute(skills.primary, input.skill1);
+            Execute(skills.secondary, input.skill2);
+            Execute(skills.utility, input.skill3);
+            Execute(skills.special, input.skill4);
+        }
+
+        /// <summary>A held slot starts its skill; one that must be pressed starts only on a fresh press.</summary>
+        static void Execute(RoR2.GenericSkill slot, RoR2.InputBankTest.ButtonState button)
+        {
+            if (slot != null && button.down && (button.justPressed || !(slot.skillDef?.mustKeyPress ?? false))) slot.ExecuteIfReady();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
@@ -187,6 +193,7 @@ namespace RoR2.Skills
         public string skillName, skillNameToken, skillDescriptionToken;
         public Sprite icon;
         public InterruptPriority interruptPriority = InterruptPriority.Skill;
+        public bool mustKeyPress;
         public float baseRechargeInterval;
 
         public virtual bool CanExecute(GenericSkill skillSlot) => true;

@@ -10,7 +10,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name { get; set; }
+        string name_;
+        public virtual string name { get => name_; set => name_ = value; }
         internal bool destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -84,7 +85,6 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(type);
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             if (inScene && c is MonoBehaviour mb) Engine.Awake(mb);
             return c;
@@ -101,6 +101,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
