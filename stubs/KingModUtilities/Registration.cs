@@ -46,12 +46,15 @@ namespace NS_KingModUtilities
     public class CharacterModSkillDef : SkillDef
     {
         public float kiCost;
+        int m_lastRefusalFrame = -10;
 
+        /// <summary>Refused while Ki is short; a held button is told once.</summary>
         public override bool CanExecute(GenericSkill skillSlot)
         {
             KiHandler ki = skillSlot.GetComponent<KiHandler>();
             if (ki == null || ki.GetCurrentKi() >= kiCost) return true;
-            Debug.Log($"[ki] {skillName} refused: {ki.GetCurrentKi():0.#} Ki of {kiCost:0.#}");
+            if (Time.frameCount - m_lastRefusalFrame > 1) Debug.Log($"[ki] {skillName} refused: {ki.GetCurrentKi():0.#} Ki of {kiCost:0.#}");
+            m_lastRefusalFrame = Time.frameCount;
             return false;
         }
 

@@ -127,7 +127,7 @@ namespace RoR2
 
         /// <summary>
         /// Crits double the damage; armour reduces it unless bypassed; non-lethal damage leaves 1
-        /// health; force pushes the rigidbody; death is announced.
+        /// health; force pushes the body by its mass; death is announced.
         /// </summary>
         public void TakeDamage(DamageInfo info)
         {
@@ -137,7 +137,13 @@ namespace RoR2
                 amount *= body.armor >= 0f ? 100f / (100f + body.armor) : 2f - 100f / (100f - body.armor);
             if ((info.damageType & DamageType.NonLethal) != 0) amount = Math.Max(0f, Math.Min(amount, health - 1f));
             health -= amount;
-            GetComponent<Rigidbody>()?.AddForce(info.force);
+            CharacterMotor motor = GetComponent<CharacterMotor>();
+            if (motor != null && info.force != Vector3.zero)
+            {
+                motor.velocity += info.force / (GetComponent<Rigidbody>()?.mass ?? 100f);
+                if (info.force.y > 0f) motor.isGrounded = false;
+            }
+            else GetComponent<Rigidbody>()?.AddForce(info.force);
             Debug.Log($"[damage] {name} -{amount:0.#}{(info.crit ? " crit" : "")} from {(info.attacker ? info.attacker.name : "nobody")}: health {Math.Max(0f, health):0.#}/{fullHealth:0.#}"
                 + ((info.damageType & DamageType.Stun1s) != 0 ? ", stunned 1 s" : ""));
             if (!alive)

@@ -72,6 +72,7 @@ namespace RoR2
             HurtBoxGroup group = model.AddComponent<HurtBoxGroup>();
             GameObject hurtbox = Child(model, "Hurtbox");
             hurtbox.layer = LayerIndex.entityPrecise.intVal;
+            hurtbox.transform.localPosition = Vector3.up;
             hurtbox.AddComponent<SphereCollider>().radius = 1f;
             HurtBox box = hurtbox.AddComponent<HurtBox>();
             box.healthComponent = body.GetComponent<HealthComponent>();

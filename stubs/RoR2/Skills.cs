@@ -120,7 +120,7 @@ namespace RoR2
             state?.OnExit();
             state = newState;
             newState.outer = this;
-            Debug.Log($"[state] {name}: {newState.GetType().Name}");
+            Debug.Log($"[state] {name}: {newState.GetType().Name} at {Time.time:0.00} s");
             newState.OnEnter();
         }
 

@@ -96,7 +96,7 @@ namespace UnityEngine
     /// <summary>
     /// Reads the placeholder text form: one asset a line ("material NAME", "mesh NAME",
     /// "sprite NAME", "prefab NAME"); under a prefab, indented two spaces a level, "object NAME"
-    /// children (with "bone=RightHand", "inactive"), "component TYPE" (with "materials=N") and
+    /// children (with "bone=RightHand", "inactive", "at=X,Y,Z" for the local position), "component TYPE" (with "materials=N") and
     /// "clip NAME LENGTH" lines for the animator of the object above.
     /// </summary>
     public class AssetBundle : Object
@@ -135,6 +135,11 @@ namespace UnityEngine
                     {
                         if (attr.StartsWith("bone=")) child.tag = "bone:" + attr.Substring(5);
                         if (attr == "inactive") child.SetActive(false);
+                        if (attr.StartsWith("at="))
+                        {
+                            float[] xyz = attr.Substring(3).Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                            child.transform.localPosition = new Vector3(xyz[0], xyz[1], xyz[2]);
+                        }
                     }
                     stack.RemoveRange(depth, stack.Count - depth);
                     stack.Add(child);
