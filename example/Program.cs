@@ -96,6 +96,9 @@ static class Program
             case "power":
                 Run.player.GetComponent<PowerLevelHandler>().SetPowerLevel(F(a[1]));
                 break;
+            case "choose":
+                TransformationBank.AddChosenRuntimeTransformationIndex_Unsorted(TransformationBank.FindLoadedTransformationIndex(string.Join(" ", a.Skip(1))));
+                break;
             case "hurt":
                 Run.player.healthComponent.TakeDamage(new DamageInfo { damage = F(a[1]), damageType = DamageType.BypassArmor });
                 break;

@@ -401,7 +401,7 @@ namespace NS_KingModUtilities
 
         void FireTick()
         {
-            if ((m_damageTimer -= Time.fixedDeltaTime) <= 0f)
+            if ((m_damageTimer -= Time.fixedDeltaTime) <= 1e-4f)
             {
                 m_damageTimer = DamageTick;
                 DamageInBeam(m_damagePerSecond * DamageTick);
