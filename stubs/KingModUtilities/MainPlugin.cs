@@ -82,7 +82,7 @@ namespace NS_KingModUtilities
         {
             if (fx == null) return null;
             GameObject go = UnityEngine.Object.Instantiate(fx, position, rotation);
-            Debug.Log($"[fx] {fx.name} at {position}");
+            Debug.Log($"[fx] {fx.name} at {position} ({Time.time:0.00} s)");
             if (duration >= 0f) UnityEngine.Object.Destroy(go, duration);
             return go;
         }

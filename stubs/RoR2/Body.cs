@@ -127,7 +127,8 @@ namespace RoR2
 
         /// <summary>
         /// Crits double the damage; armour reduces it unless bypassed; non-lethal damage leaves 1
-        /// health; force pushes the body by its mass; death is announced.
+        /// health; force pushes the body by its mass; a death is announced, the hurtboxes go and the
+        /// body's state becomes its death.
         /// </summary>
         public void TakeDamage(DamageInfo info)
         {
@@ -149,6 +150,8 @@ namespace RoR2
             if (!alive)
             {
                 Debug.Log($"[death] {name}");
+                foreach (HurtBox box in GetComponentsInChildren<HurtBox>()) box.collider.enabled = false;
+                GetComponent<EntityStateMachine>()?.SetNextState(new EntityStates.GenericCharacterDeath());
                 GlobalEventManager.CharacterDied(new DamageReport { damageInfo = info, victimBody = body, attacker = info.attacker });
             }
         }

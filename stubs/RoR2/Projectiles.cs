@@ -85,7 +85,7 @@ namespace RoR2.Projectile
             ProjectileDamage dmg = projectile.GetComponent<ProjectileDamage>();
             dmg.damage = damage; dmg.force = force; dmg.crit = crit; dmg.damageColorIndex = damageColorIndex;
             if (speedOverride > 0f) projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed = speedOverride;
-            Debug.Log($"[projectile] {prefab.name} from {owner.name}: damage {damage:0.#}{(crit ? " crit" : "")}, speed {projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed:0.#}");
+            Debug.Log($"[projectile] {prefab.name} from {owner.name}: damage {damage:0.#}{(crit ? " crit" : "")}, speed {projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed:0.#} ({Time.time:0.00} s)");
         }
     }
 }

@@ -71,6 +71,11 @@ namespace EntityStates
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
     }
 
+    public class GenericCharacterDeath : EntityState
+    {
+        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
+    }
+
     /// <summary>The body's main state: moves with the input and starts the skill of each held slot.</summary>
     public class GenericCharacterMain : BaseState
     {
