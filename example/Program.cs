@@ -193,6 +193,10 @@ static class Program
             case "display":
                 Console.WriteLine($"display {CharacterSelectController.display.name} turned {CharacterSelectController.display.transform.rotation}");
                 break;
+            case "object":
+                Transform found = MainPlugin.FindTransformRecursive(Run.player.GetComponent<CharacterModelSwapBase>().GetModel().transform, a[2]);
+                Console.WriteLine($"{a[2]} shown {found.gameObject.activeSelf}");
+                break;
             case "camera":
                 Console.WriteLine($"camera at {CameraRigController.instance.localCameraPos}");
                 break;

@@ -98,9 +98,10 @@ namespace RoR2
         public static event Action onRunStartGlobal;
         public static CharacterBody player;
 
-        /// <summary>A new run: the scene is cleared and everything that resets per run is told.</summary>
+        /// <summary>A new run: the bodies of the last one are gone and everything that resets per run is told.</summary>
         public static void Start()
         {
+            foreach (GameObject body in Engine.SceneObjects.Where(g => g.GetComponent<CharacterBody>() != null).ToList()) UnityEngine.Object.Destroy(body);
             player = null;
             onRunStartGlobal?.Invoke();
         }
