@@ -93,8 +93,6 @@ namespace NS_KingModUtilities
             GetComponent<CharacterBody>().RecalculateStats();
         }
 
-        public bool HasBonusStatBundle(string bundleName) => m_bundles.Any(b => b.name == bundleName);
-
         /// <summary>Each stat gets its flat bonuses added, then is raised by the sum of its percent bonuses.</summary>
         internal static void RecalculateStats(On.RoR2.CharacterBody.orig_RecalculateStats orig, CharacterBody body)
         {
@@ -244,8 +242,6 @@ namespace NS_KingModUtilities
         public void OnTransformationChanged(MainTransformationState form) =>
             SetEyebrowMaterial(new Material { name = (form?.GetName() ?? "Base Form") + " eyebrows", color = form?.m_hairColor ?? new Color(0f, 0f, 0f) });
 
-        public Renderer GetFaceRenderer() => m_faceRenderer;
-
         public void SetLockHipPosition(bool locked, Vector3 position = default)
         {
             m_hipLocked = locked;
@@ -278,8 +274,6 @@ namespace NS_KingModUtilities
             aura.transform.SetParent(transform);
             m_auras[type] = aura;
         }
-
-        public GameObject GetLoopingAura(ETransformationType type) => m_auras.TryGetValue(type, out GameObject a) ? a : null;
 
         Transform Bone(HumanBodyBones bone) => m_model?.GetComponent<Animator>()?.GetBoneTransform(bone);
 

@@ -39,7 +39,6 @@ namespace NS_KingModUtilities
         }
 
         public static CharacterModData FindByBody(GameObject body) => s_data.FirstOrDefault(d => body.name.Replace("(Clone)", "") == d.prefabName);
-        public static IEnumerable<CharacterModData> All => s_data;
     }
 
     /// <summary>A skill that costs Ki: refused when Ki is short, paid when it starts.</summary>

@@ -39,8 +39,6 @@ namespace RoR2
 
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
-        public bool hasAuthority => true;
-        public Vector3 corePosition => transform.position + Vector3.up;
 
         void Awake()
         {
@@ -109,7 +107,6 @@ namespace RoR2
     {
         public DamageInfo damageInfo;
         public CharacterBody victimBody;
-        public GameObject attacker;
     }
 
     public static class GlobalEventManager
@@ -152,7 +149,7 @@ namespace RoR2
                 Debug.Log($"[death] {name}");
                 foreach (HurtBox box in GetComponentsInChildren<HurtBox>()) box.collider.enabled = false;
                 GetComponent<EntityStateMachine>()?.SetNextState(new EntityStates.GenericCharacterDeath());
-                GlobalEventManager.CharacterDied(new DamageReport { damageInfo = info, victimBody = body, attacker = info.attacker });
+                GlobalEventManager.CharacterDied(new DamageReport { damageInfo = info, victimBody = body });
             }
         }
     }
@@ -175,7 +172,6 @@ namespace RoR2
     {
         public int intVal;
         public LayerMask mask => 1 << intVal;
-        public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 10 };
     }
 
@@ -226,8 +222,6 @@ namespace RoR2
         void LateUpdate() { skill1.justPressed = skill2.justPressed = skill3.justPressed = skill4.justPressed = jump.justPressed = false; }
         public Vector3 aimDirection = Vector3.forward;
         public Vector3 moveVector;
-        public Vector3 aimOrigin => transform.position + Vector3.up;
-        public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
 
     public struct Wave
@@ -269,7 +263,6 @@ namespace RoR2
         public static readonly Vector3 defaultLocalCameraPos = new Vector3(0f, 0f, -12f);
         public static CameraRigController instance;
         public Vector3 localCameraPos = defaultLocalCameraPos;
-        public GameObject target;
 
         void Awake() => instance = this;
     }

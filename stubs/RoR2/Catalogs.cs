@@ -30,7 +30,6 @@ namespace RoR2
         public static int FindBodyIndex(string bodyName) => Array.FindIndex(bodyPrefabs, b => b.name == bodyName);
         public static int FindBodyIndex(GameObject bodyObject) => FindBodyIndex(bodyObject.name.Replace("(Clone)", ""));
         public static SkinDef[] GetBodySkins(int bodyIndex) => bodyIndex >= 0 && bodyIndex < skins.Length ? skins[bodyIndex] : new SkinDef[0];
-        public static IEnumerable<GameObject> allBodyPrefabs => bodyPrefabs;
     }
 
     public class SkinDef : ScriptableObject
@@ -76,8 +75,6 @@ namespace RoR2
         public GameObject bodyPrefab;
         public GameObject displayPrefab;
         public string descriptionToken;
-        public Color primaryColor;
-        public string unlockableName = "";
     }
 
     public static class SurvivorCatalog
@@ -95,7 +92,6 @@ namespace RoR2
         }
 
         public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
-        public static SurvivorDef FindSurvivorDefFromBody(GameObject body) => survivorDefs.FirstOrDefault(s => s.bodyPrefab == body);
     }
 
     public enum ProjectileIndex { None = -1 }

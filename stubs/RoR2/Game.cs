@@ -111,7 +111,7 @@ namespace RoR2
         {
             player = Spawn(bodyName, position, TeamIndex.Player);
             player.isPlayerControlled = true;
-            new GameObject("CameraRig").AddComponent<CameraRigController>().target = player.gameObject;
+            new GameObject("CameraRig").AddComponent<CameraRigController>();
             UI.HUD.Create();
             return player;
         }

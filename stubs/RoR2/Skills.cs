@@ -46,17 +46,16 @@ namespace EntityStates
 
     public class BaseState : EntityState
     {
-        protected float damageStat, critStat, attackSpeedStat, moveSpeedStat;
+        protected float damageStat, critStat;
 
         public override void OnEnter()
         {
             RoR2.CharacterBody body = characterBody;
             if (body == null) return;
-            damageStat = body.damage; critStat = body.crit; attackSpeedStat = body.attackSpeed; moveSpeedStat = body.moveSpeed;
+            damageStat = body.damage; critStat = body.crit;
         }
 
         protected bool RollCrit() => RoR2.Util.CheckRoll(critStat, characterBody.master);
-        protected Ray GetAimRay() => inputBank.GetAimRay();
 
         /// <summary>Turns the body to the aim for the given time.</summary>
         protected void StartAimMode(float duration = 2f, bool snap = false)
@@ -169,7 +168,6 @@ namespace RoR2
     /// <summary>A skill slot: its family, the variant chosen (-1 for none) and the state machine it runs on.</summary>
     public class GenericSkill : MonoBehaviour
     {
-        public string skillName;
         public SkillFamily _skillFamily;
         public int selectedVariant;
         public SkillFamily skillFamily => _skillFamily;
@@ -199,7 +197,6 @@ namespace RoR2.Skills
         public Sprite icon;
         public InterruptPriority interruptPriority = InterruptPriority.Skill;
         public bool mustKeyPress;
-        public float baseRechargeInterval;
 
         public virtual bool CanExecute(GenericSkill skillSlot) => true;
 

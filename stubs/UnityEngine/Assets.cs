@@ -43,10 +43,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh;
-    }
+    public class SkinnedMeshRenderer : Renderer { }
 
     public class AnimationClip : Object
     {
@@ -63,7 +60,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController = new RuntimeAnimatorController();
-        public float speed = 1f;
         string[] states = new string[4];
 
         /// <summary>The bone is the descendant object tagged "bone:NAME" in the model.</summary>
@@ -76,8 +72,6 @@ namespace UnityEngine
             states[layer] = stateName;
             Debug.Log($"[anim] {transform.root.name}: {stateName} (layer {layer})");
         }
-
-        public void Play(string stateName, int layer) => CrossFadeInFixedTime(stateName, 0f, layer);
 
         public string GetCurrentState(int layer) => states[layer];
     }
@@ -165,7 +159,5 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string assetName) where T : Object => LoadAsset(assetName) as T;
         public Object LoadAsset(string assetName) => assets.TryGetValue(assetName, out Object o) ? o : null;
-        public Object LoadAsset(string assetName, Type type) => type.IsInstanceOfType(LoadAsset(assetName)) ? LoadAsset(assetName) : null;
-        public string[] GetAllAssetNames() => assets.Keys.ToArray();
     }
 }

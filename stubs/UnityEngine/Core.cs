@@ -38,13 +38,10 @@ namespace UnityEngine
             if (t > 0f) { Engine.Schedule(t, () => Destroy(obj)); return; }
             Engine.DestroyNow(obj);
         }
-
-        public static void DontDestroyOnLoad(Object obj) { }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T { name = typeof(T).Name };
     }
 
     public class GameObject : Object

@@ -40,27 +40,20 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), released = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>();
 
-        /// <summary>Called by the host for a key going down or up; GetKeyDown/Up see it for one frame.</summary>
+        /// <summary>Called by the host for a key going down or up; GetKeyDown sees a press for one frame.</summary>
         public static void SetKey(KeyCode key, bool down)
         {
             if (down && held.Add(key)) pressed.Add(key);
-            if (!down && held.Remove(key)) released.Add(key);
+            if (!down) held.Remove(key);
         }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => released.Contains(key);
 
-        internal static void EndFrame() { pressed.Clear(); released.Clear(); }
+        internal static void EndFrame() => pressed.Clear();
         internal static void Clear() { held.Clear(); EndFrame(); }
-    }
-
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
     }
 
     public struct LayerMask
