@@ -144,7 +144,7 @@ static class Program
                 foreach (SurvivorDef d in SurvivorCatalog.allSurvivorDefs)
                 {
                     CharacterBody body2 = d.bodyPrefab.GetComponent<CharacterBody>();
-                    Console.WriteLine($"survivor {d.name} body {d.bodyPrefab.name} ({Language.GetString(body2.baseNameToken)}) icon {body2.portraitIcon?.name} display {d.displayPrefab.name}");
+                    Console.WriteLine($"survivor {d.name} body {d.bodyPrefab.name} ({Language.GetString(body2.baseNameToken, "en")}) icon {body2.portraitIcon?.name} display {d.displayPrefab.name}");
                     Console.WriteLine("  body components: " + string.Join(", ", d.bodyPrefab.GetComponents<Component>().Select(c => c.GetType().Name)));
                     Console.WriteLine("  display components: " + string.Join(", ", d.displayPrefab.GetComponents<Component>().Select(c => c.GetType().Name)));
                     Console.WriteLine($"  stats: health {body2.baseMaxHealth} +{body2.levelMaxHealth} regen {body2.baseRegen} +{body2.levelRegen} armor {body2.baseArmor} damage {body2.baseDamage} +{body2.levelDamage} speed {body2.baseMoveSpeed} jump {body2.baseJumpPower} x{body2.baseJumpCount}");

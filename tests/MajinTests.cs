@@ -5,8 +5,6 @@ public class MajinTests
 {
     static readonly string[] Accept = { "power 200000", "wait 0.1", "press F", "wait 3.5", "release F" };
 
-    static string Play(params string[] actions) => VegetaTests.Play(actions);
-
     [Fact]
     public void MajinModeIsOfferedAcceptedSufferedAndBrokenOutOf()
     {
@@ -45,9 +43,9 @@ public class MajinTests
     [Fact]
     public void NoOfferOutsideThePowerWindowAndItFadesPastIt()
     {
-        string below = Play("power 100000", "wait 0.5");
+        string below = VegetaTests.Play("power 100000", "wait 0.5");
         Assert.DoesNotContain("[popup]", below);
-        string passed = Play("power 200000", "wait 0.1", "power 500000", "wait 0.1", "press F", "wait 3.5");
+        string passed = VegetaTests.Play("power 200000", "wait 0.1", "power 500000", "wait 0.1", "press F", "wait 3.5");
         Assert.Contains("[popup] The evil power fades away...", passed);
         Assert.DoesNotContain("Majin_Transform_0", passed);
     }
@@ -55,7 +53,7 @@ public class MajinTests
     [Fact]
     public void ReleasingBeforeThreeSecondsDoesNotAccept()
     {
-        string output = Play("power 200000", "wait 0.1", "press F", "wait 2.5", "release F", "wait 0.1", "press F", "wait 2.5", "release F", "show hud");
+        string output = VegetaTests.Play("power 200000", "wait 0.1", "press F", "wait 2.5", "release F", "wait 0.1", "press F", "wait 2.5", "release F", "show hud");
         Assert.DoesNotContain("Majin_Transform_0", output);
         Assert.Contains("UI_Majin in BottomLeftCluster: shown False", output);
     }

@@ -215,7 +215,8 @@ namespace NS_KingModUtilities
 
         public bool IsDisplayModel => GetComponent<CharacterBody>() == null;
         public GameObject GetModel() => m_model;
-        public string GetSkinTransformName() => m_characterData.characterName.ToUpperInvariant() + "_SKIN_" + m_currentSkinIndex;
+        public string GetSkinTransformName() => SkinTransformName(m_currentSkinIndex);
+        string SkinTransformName(int index) => m_characterData.characterName.ToUpperInvariant() + "_SKIN_" + index;
 
         protected void InitCharacterModel(CharacterModData cmd)
         {
@@ -230,7 +231,7 @@ namespace NS_KingModUtilities
                 GetComponent<CharacterDirection>().modelAnimator = m_model.GetComponent<Animator>();
             }
             for (int i = 0; i < m_skinCount; i++)
-                MainPlugin.FindTransformRecursive(m_model.transform, cmd.characterName.ToUpperInvariant() + "_SKIN_" + i)?.gameObject.SetActive(i == m_currentSkinIndex);
+                MainPlugin.FindTransformRecursive(m_model.transform, SkinTransformName(i))?.gameObject.SetActive(i == m_currentSkinIndex);
             Transform skin = MainPlugin.FindTransformRecursive(m_model.transform, GetSkinTransformName());
             m_faceRenderer = MainPlugin.FindTransformRecursive(skin, GetSkinTransformName() + "_FACE")?.GetComponent<Renderer>();
             InitAdditionalParts(skin);

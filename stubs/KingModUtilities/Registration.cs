@@ -107,7 +107,7 @@ namespace NS_KingModUtilities
             RegisterPassiveSkillInfo(locator);
 
             BodyCatalog.getAdditionalEntries += list => list.Add(mainBody);
-            SurvivorDef survivor = new SurvivorDef { name = characterName, bodyPrefab = mainBody, displayPrefab = displayBody, descriptionToken = characterName.ToUpperInvariant() + "_DESCRIPTION" };
+            SurvivorDef survivor = new SurvivorDef { name = characterName, bodyPrefab = mainBody, displayPrefab = displayBody };
             SurvivorCatalog.getAdditionalSurvivorDefs += list => list.Add(survivor);
             GlobalEventManager.onCharacterDeathGlobal += report => { if (report.victimBody != null && CharacterModDataManager.FindByBody(report.victimBody.gameObject) == cmd) OnCharacterDeath(report.victimBody.gameObject); };
             RoR2.UI.CharacterSelectController.onReadyUp += (selected, display) => { if (selected == survivor) OnCharacterReadyUp(display); };

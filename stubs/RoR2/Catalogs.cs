@@ -65,8 +65,6 @@ namespace RoR2
             public ShadowCastingMode defaultShadowCastingMode;
             public bool ignoreOverlays;
         }
-
-        public RendererInfo[] baseRendererInfos = new RendererInfo[0];
     }
 
     public class SurvivorDef
@@ -74,7 +72,6 @@ namespace RoR2
         public string name;
         public GameObject bodyPrefab;
         public GameObject displayPrefab;
-        public string descriptionToken;
     }
 
     public static class SurvivorCatalog
@@ -119,15 +116,12 @@ namespace RoR2
     {
         static readonly Dictionary<string, Dictionary<string, string>> tables = new Dictionary<string, Dictionary<string, string>>();
         public const string AllLanguages = "";
-        public static string currentLanguage = "en";
 
         public static void SetString(string language, string token, string text)
         {
             if (!tables.TryGetValue(language ?? AllLanguages, out var table)) tables[language ?? AllLanguages] = table = new Dictionary<string, string>();
             table[token] = text;
         }
-
-        public static string GetString(string token) => GetString(token, currentLanguage);
 
         public static string GetString(string token, string language)
         {

@@ -60,13 +60,9 @@ namespace RoR2
 
             GameObject model = Child(Child(body, "ModelBase"), "mdl" + name.Replace("Body", ""));
             body.AddComponent<CharacterDirection>().modelAnimator = model.AddComponent<Animator>();
-            CharacterModel characterModel = model.AddComponent<CharacterModel>();
-            characterModel.baseRendererInfos = Enumerable.Range(0, renderers).Select(i =>
-            {
-                SkinnedMeshRenderer r = Child(model, name + "Mesh" + i).AddComponent<SkinnedMeshRenderer>();
-                r.sharedMaterials = new[] { new Material { name = "mat" + name + i, shader = Shader.Find("Hopoo Games/Deferred/Standard") } };
-                return new CharacterModel.RendererInfo { renderer = r, defaultMaterial = r.sharedMaterials[0] };
-            }).ToArray();
+            model.AddComponent<CharacterModel>();
+            for (int i = 0; i < renderers; i++)
+                Child(model, name + "Mesh" + i).AddComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { new Material { name = "mat" + name + i, shader = Shader.Find("Hopoo Games/Deferred/Standard") } };
             ModelSkinController skins = model.AddComponent<ModelSkinController>();
             skins.skins = Enumerable.Range(0, skinCount).Select(i => new SkinDef { name = "skin" + name.Replace("Body", "") + (i == 0 ? "Default" : "Alt"), nameToken = name.ToUpperInvariant() + "_SKIN" + i, rootObject = model }).ToArray();
             HurtBoxGroup group = model.AddComponent<HurtBoxGroup>();

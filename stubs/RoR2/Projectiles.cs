@@ -42,10 +42,15 @@ namespace RoR2.Projectile
         public bool destroyOnWorld = true, explodeOnLifeTimeExpiration, applyBlastForce;
         public GameObject impactEffect;
 
-        void FixedUpdate()
+        TeamIndex OwnerTeam()
         {
             GameObject owner = GetComponent<ProjectileController>().owner;
-            TeamIndex team = owner ? owner.GetComponent<TeamComponent>().teamIndex : TeamIndex.Neutral;
+            return owner ? owner.GetComponent<TeamComponent>().teamIndex : TeamIndex.Neutral;
+        }
+
+        void FixedUpdate()
+        {
+            TeamIndex team = OwnerTeam();
             float radius = GetComponent<SphereCollider>().radius;
             bool hitEnemy = Physics.OverlapSphere(transform.position, radius, LayerIndex.entityPrecise.mask)
                 .Select(c => c.GetComponent<HurtBox>()).Any(h => h != null && h.healthComponent.alive && h.teamIndex != team);
@@ -58,7 +63,7 @@ namespace RoR2.Projectile
             {
                 ProjectileDamage dmg = GetComponent<ProjectileDamage>();
                 GameObject owner = GetComponent<ProjectileController>().owner;
-                TeamIndex team = owner ? owner.GetComponent<TeamComponent>().teamIndex : TeamIndex.Neutral;
+                TeamIndex team = OwnerTeam();
                 Debug.Log($"[explosion] {name} radius {blastRadius:0.##} at {transform.position}");
                 var hit = new HashSet<HealthComponent>();
                 foreach (HurtBox h in Physics.OverlapSphere(transform.position, blastRadius, LayerIndex.entityPrecise.mask).Select(c => c.GetComponent<HurtBox>()))

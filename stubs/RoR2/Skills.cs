@@ -107,7 +107,6 @@ namespace RoR2
 {
     public class EntityStateMachine : MonoBehaviour
     {
-        public string customName = "Body";
         public SerializableEntityStateType initialStateType;
         public SerializableEntityStateType mainStateType = new SerializableEntityStateType(typeof(GenericCharacterMain));
         public EntityState state;
@@ -174,8 +173,7 @@ namespace RoR2
 
         public SkillDef skillDef => _skillFamily != null && selectedVariant >= 0 && selectedVariant < _skillFamily.variants.Length ? _skillFamily.variants[selectedVariant].skillDef : null;
 
-        public EntityStateMachine stateMachine =>
-            GetComponents<EntityStateMachine>().FirstOrDefault(m => m.customName == skillDef?.activationStateMachineName) ?? GetComponent<EntityStateMachine>();
+        public EntityStateMachine stateMachine => GetComponent<EntityStateMachine>();
 
         public bool ExecuteIfReady()
         {
@@ -192,7 +190,6 @@ namespace RoR2.Skills
     public class SkillDef : ScriptableObject
     {
         public SerializableEntityStateType activationState;
-        public string activationStateMachineName = "Body";
         public string skillName, skillNameToken, skillDescriptionToken;
         public Sprite icon;
         public InterruptPriority interruptPriority = InterruptPriority.Skill;

@@ -117,8 +117,6 @@ namespace UnityEngine
 
         public Transform parent { get => parent_; set => SetParent(value); }
         public Transform root => parent_ == null ? this : parent_.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
 
         public Vector3 position
         {
@@ -133,7 +131,6 @@ namespace UnityEngine
         }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
 
         static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
@@ -209,6 +206,8 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        static T MemberwiseCopy<T>(T original) => (T)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
+
         public static void Run(float seconds, float dt = 1f / 60f)
         {
             for (int i = 0, n = (int)Math.Round(seconds / dt); i < n; i++) Step(dt);
@@ -281,7 +280,7 @@ namespace UnityEngine
             GameObject root = (original as GameObject) ?? (original as Component)?.gameObject;
             if (root == null)
             {
-                Object copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
+                Object copy = MemberwiseCopy(original);
                 copy.name = (newName ?? original.name);
                 return copy;
             }
@@ -301,7 +300,7 @@ namespace UnityEngine
             map[g] = copy;
             foreach (Component c in g.components)
             {
-                Component cc = (Component)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null);
+                Component cc = MemberwiseCopy(c);
                 cc.gameObject = copy;
                 if (cc is MonoBehaviour mb) mb.started = false;
                 if (cc is Transform t)
@@ -338,16 +337,5 @@ namespace UnityEngine
 
         /// <summary>An object outside the scene, as the prefabs that a game ships.</summary>
         public static GameObject NewPrefab(string name) => new GameObject(name, false);
-
-        /// <summary>Clears the scene and the clock, for a fresh start of the host.</summary>
-        public static void Reset()
-        {
-            foreach (GameObject g in scene.ToList()) g.destroyed = true;
-            scene.Clear();
-            timers.Clear();
-            Time.time = 0f;
-            Time.frameCount = 0;
-            Input.Clear();
-        }
     }
 }

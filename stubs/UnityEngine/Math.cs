@@ -33,7 +33,6 @@ namespace UnityEngine
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public override bool Equals(object o) => o is Vector3 v && this == v;
         public override int GetHashCode() => x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode();
         public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
@@ -131,9 +130,9 @@ namespace UnityEngine
 
     public static class Random
     {
-        public static System.Random Source = new System.Random(1);
-        public static float Range(float min, float max) => min + (float)Source.NextDouble() * (max - min);
-        public static int Range(int min, int max) => Source.Next(min, max);
-        public static float value => (float)Source.NextDouble();
+        static readonly System.Random source = new System.Random(1);
+        public static float Range(float min, float max) => min + (float)source.NextDouble() * (max - min);
+        public static int Range(int min, int max) => source.Next(min, max);
+        public static float value => (float)source.NextDouble();
     }
 }

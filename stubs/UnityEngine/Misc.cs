@@ -8,19 +8,11 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        /// <summary>Every line logged since the last Clear, for the host to read back.</summary>
-        public static readonly List<string> Lines = new List<string>();
-        public static bool Echo = true;
-
         public static void Log(object message) => Write(message?.ToString());
         public static void LogWarning(object message) => Write("[Warning] " + message);
         public static void LogError(object message) => Write("[Error] " + message);
 
-        static void Write(string line)
-        {
-            Lines.Add(line);
-            if (Echo) Console.WriteLine(line);
-        }
+        static void Write(string line) => Console.WriteLine(line);
     }
 
     public static class Time
@@ -53,7 +45,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
 
         internal static void EndFrame() => pressed.Clear();
-        internal static void Clear() { held.Clear(); EndFrame(); }
     }
 
     public struct LayerMask
