@@ -133,8 +133,11 @@ namespace NS_Vegeta
                     Vector3 targetPosition = m_handRightBone.position;
 
                     m_chargeFX = SpawnFX(VegetaAssets.BigBangAttackChargeFX, targetPosition, Quaternion.identity, 5f);
-                    this.GetNetworkHandler().PlaySoundNetworked(gameObject, VegetaSounds.vgt_bigbangattack_charge, 100);
-                    this.GetNetworkHandler().PlaySoundNetworked(gameObject, VegetaSounds.vgt_bigbangattack_voices, 70, true);
+                    if (isAuthority)
+                    {
+                        this.GetNetworkHandler().PlaySoundNetworked(gameObject, VegetaSounds.vgt_bigbangattack_charge, 100);
+                        this.GetNetworkHandler().PlaySoundNetworked(gameObject, VegetaSounds.vgt_bigbangattack_voices, 70, true);
+                    }
                 }
             }
 

@@ -398,7 +398,7 @@ namespace NS_Vegeta
             damageInfo.attacker = null;
             damageInfo.procCoefficient = 0;
             damageInfo.position = transform.position;
-            damageInfo.crit = RollCrit();
+            damageInfo.crit = false;
 
             this.GetNetworkHandler().ApplyDamageNetworked(damageInfo, healthComponent.gameObject);
         }

@@ -149,7 +149,7 @@ namespace NS_Vegeta
             if (!m_strikesStarted)
             {
                 m_strikesStarted = true;
-                GetNetworkHandler().PlaySoundNetworked(base.gameObject, VegetaSounds.vgt_niagrapummel_attack_voice, 100U, true);
+                if (base.isAuthority) GetNetworkHandler().PlaySoundNetworked(base.gameObject, VegetaSounds.vgt_niagrapummel_attack_voice, 100U, true);
             }
 
             //Animation Section
