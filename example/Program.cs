@@ -203,7 +203,7 @@ static class Program
             case "fx":
                 Animator animator = Run.player.GetComponent<CharacterDirection>().modelAnimator;
                 Console.WriteLine($"hands at {animator.GetBoneTransform(HumanBodyBones.LeftHand).position} and {animator.GetBoneTransform(HumanBodyBones.RightHand).position}");
-                foreach (GameObject g in Engine.SceneObjects.Where(g => g.name.EndsWith("FX(Clone)") || g.name.EndsWith("_FX(Clone)")))
+                foreach (GameObject g in Engine.SceneObjects.Where(g => g.name.EndsWith("FX(Clone)")))
                     Console.WriteLine($"  {g.name} at {g.transform.position}");
                 break;
             case "token":

@@ -17,7 +17,6 @@ namespace NS_KingModUtilities
     public class MainTransformationState
     {
         public string m_name, m_skillNameID;
-        public ETransformationType m_type;
         public float m_powerLevelRequirementToUnlock, m_damagePercentBonus, m_armorPercentBonus, m_chargeMultMod;
         public Color m_hairColor;
 
@@ -69,11 +68,11 @@ namespace NS_KingModUtilities
                 {
                     string[] p = line.Split('|').Select(x => x.Trim()).ToArray();
                     float F(int i) => float.Parse(p[i], CultureInfo.InvariantCulture);
-                    string[] c = p[7].Split(',');
+                    string[] c = p[6].Split(',');
                     s_loaded.Add(new MainTransformationState
                     {
-                        m_name = p[0], m_skillNameID = p[1], m_type = (ETransformationType)Enum.Parse(typeof(ETransformationType), p[2]),
-                        m_powerLevelRequirementToUnlock = F(3), m_damagePercentBonus = F(4), m_armorPercentBonus = F(5), m_chargeMultMod = F(6),
+                        m_name = p[0], m_skillNameID = p[1],
+                        m_powerLevelRequirementToUnlock = F(2), m_damagePercentBonus = F(3), m_armorPercentBonus = F(4), m_chargeMultMod = F(5),
                         m_hairColor = new Color(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture), float.Parse(c[2], CultureInfo.InvariantCulture)),
                     });
                 }

@@ -37,19 +37,15 @@ namespace R2API
             public string Name;
         }
 
-        /// <summary>A skin definition holding what the info gives; the info's Name becomes the skin's name.</summary>
+        /// <summary>A skin definition holding what the info gives that the game reads; the info's Name becomes the skin's name.</summary>
         public static SkinDef CreateNewSkinDef(SkinDefInfo info) => new SkinDef
         {
             name = info.Name,
-            baseSkins = info.BaseSkins,
             icon = info.Icon,
             nameToken = info.NameToken,
-            unlockableName = info.UnlockableName,
             rootObject = info.RootObject,
             rendererInfos = info.RendererInfos,
             meshReplacements = info.MeshReplacements,
-            gameObjectActivations = info.GameObjectActivations,
-            projectileGhostReplacements = info.ProjectileGhostReplacements,
             minionSkinReplacements = info.MinionSkinReplacements,
         };
     }
@@ -89,8 +85,7 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Class)]
     public class R2APISubmoduleDependency : Attribute
     {
-        public string[] SubmoduleNames { get; }
-        public R2APISubmoduleDependency(params string[] submoduleNames) { SubmoduleNames = submoduleNames; }
+        public R2APISubmoduleDependency(params string[] submoduleNames) { }
     }
 }
 

@@ -21,7 +21,7 @@ namespace RoR2
         public float baseDamage = 12f, levelDamage, baseMoveSpeed = 7f, levelMoveSpeed, baseAttackSpeed = 1f, baseCrit = 1f;
         public float baseJumpPower = 15f;
         public int baseJumpCount = 1;
-        public bool isChampion, isPlayerControlled;
+        public bool isChampion;
         public Texture portraitIcon;
         public CharacterMaster master;
 

@@ -34,21 +34,17 @@ namespace RoR2
 
     public class SkinDef : ScriptableObject
     {
-        public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
+        public struct GameObjectActivation { }
         public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
         public struct MinionSkinReplacement { public GameObject minionBodyPrefab; public SkinDef minionSkin; }
-        public struct ProjectileGhostReplacement { public GameObject projectilePrefab; public GameObject projectileGhostReplacementPrefab; }
+        public struct ProjectileGhostReplacement { }
 
-        public SkinDef[] baseSkins;
         public Sprite icon;
         public string nameToken;
-        public string unlockableName;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
-        public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
         public MeshReplacement[] meshReplacements = new MeshReplacement[0];
         public MinionSkinReplacement[] minionSkinReplacements = new MinionSkinReplacement[0];
-        public ProjectileGhostReplacement[] projectileGhostReplacements = new ProjectileGhostReplacement[0];
     }
 
     public class ModelSkinController : MonoBehaviour

@@ -106,7 +106,6 @@ namespace RoR2
         public static CharacterBody SpawnSurvivor(string bodyName, Vector3 position)
         {
             player = Spawn(bodyName, position, TeamIndex.Player);
-            player.isPlayerControlled = true;
             new GameObject("CameraRig").AddComponent<CameraRigController>();
             UI.HUD.Create();
             return player;

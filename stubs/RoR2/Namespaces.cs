@@ -2,7 +2,7 @@
 namespace RoR2.Networking
 {
     /// <summary>The game's network session; a single-player host here.</summary>
-    public static class NetworkSession { public static bool isHost => true; }
+    public static class NetworkSession { }
 }
 
 namespace RoR2.CharacterSpeech

@@ -120,10 +120,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.Networking
 {
-    public static class NetworkServer
-    {
-        public static bool active = true;
-    }
+    public static class NetworkServer { }
 }
 
 namespace UnityEngine.Rendering
