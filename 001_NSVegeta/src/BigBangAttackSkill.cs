@@ -199,13 +199,13 @@ namespace NS_Vegeta
                 this.GetNetworkHandler().PlaySoundNetworked(gameObject, VegetaSounds.vgt_bigbangattack_fire, 100);
             }
 
-            Vector3 effectaAimRayDir = GetAimRayDirection();
+            Vector3 effectAimRayDir = GetAimRayDirection();
             // Flattening the direction keeps the muzzle effect level whatever the pitch of the
             // aim.
-            effectaAimRayDir.y = 0;
+            effectAimRayDir.y = 0;
 
             Vector3 effectPosition = m_handRightBone.position;
-            Quaternion effectLookRotation = Quaternion.LookRotation(effectaAimRayDir, Vector3.up) * Quaternion.Euler(0, 0, 0);
+            Quaternion effectLookRotation = Quaternion.LookRotation(effectAimRayDir, Vector3.up) * Quaternion.Euler(0, 0, 0);
 
             // The networked spawn is for other clients; the local copy below is parented to the
             // character so it moves with the caster.

@@ -59,18 +59,18 @@ namespace NS_Vegeta
         }
         void FireKiblast()
         {
-            Vector3 victoryGunMuzzleAveragePosition = GetCentreHandsPosition();
-            Quaternion b = Util.QuaternionSafeLookRotation(GetAimRayDirection());
+            Vector3 centreHandsPosition = GetCentreHandsPosition();
+            Quaternion aimRotation = Util.QuaternionSafeLookRotation(GetAimRayDirection());
             // Each axis gets an independent random tilt of up to ±2.5 degrees, which scatters the
             // stream into a loose cone.
-            b *= Quaternion.Euler(UnityEngine.Random.Range(-ProjectileSpread, ProjectileSpread), UnityEngine.Random.Range(-ProjectileSpread, ProjectileSpread), UnityEngine.Random.Range(-ProjectileSpread, ProjectileSpread));
+            aimRotation *= Quaternion.Euler(UnityEngine.Random.Range(-ProjectileSpread, ProjectileSpread), UnityEngine.Random.Range(-ProjectileSpread, ProjectileSpread), UnityEngine.Random.Range(-ProjectileSpread, ProjectileSpread));
             ProjectileIndex projectilePrefabIndex = ProjectileCatalog.FindProjectileIndex(ContinuousEnergyBlastSkill.KiblastProjectileName);
             GameObject projectilePrefab = ProjectileCatalog.GetProjectilePrefab(projectilePrefabIndex);
             // If the prefab is not found in the catalog, the blast and its sound are skipped, but
             // the muzzle effect and shake below still play.
             if (projectilePrefab != null)
             {
-                ProjectileManager.instance.FireProjectile(projectilePrefab, victoryGunMuzzleAveragePosition, b, base.gameObject, base.damageStat * ContinuousEnergyBlastSkill.SkillDamageMult, 1f, Util.CheckRoll(base.critStat, base.characterBody.master), DamageColorIndex.Default, null, ContinuousEnergyBlastSkill.ProjectileSpeed);
+                ProjectileManager.instance.FireProjectile(projectilePrefab, centreHandsPosition, aimRotation, base.gameObject, base.damageStat * ContinuousEnergyBlastSkill.SkillDamageMult, 1f, Util.CheckRoll(base.critStat, base.characterBody.master), DamageColorIndex.Default, null, ContinuousEnergyBlastSkill.ProjectileSpeed);
                 GetNetworkHandler().PlaySoundNetworked(base.characterBody.gameObject, BaseSounds.kiblast_fire, 100, false);
             }
             Vector3 forward = GetAimRayDirection();
@@ -78,17 +78,17 @@ namespace NS_Vegeta
             // tilt it.
             forward.y = 0f;
             Quaternion rotation = Quaternion.LookRotation(forward, Vector3.up) * Quaternion.Euler(0f, 0f, 0f);
-            GetNetworkHandler().SpawnFXNetworked(VegetaAssets.YellowKiBlastFireFX, victoryGunMuzzleAveragePosition, rotation, 1f);
+            GetNetworkHandler().SpawnFXNetworked(VegetaAssets.YellowKiBlastFireFX, centreHandsPosition, rotation, 1f);
             // A networked copy is sent for other clients, and a local copy is parented to the body
             // so it follows the character here.
-            MainPlugin.SpawnFX(VegetaAssets.YellowKiBlastFireFX, victoryGunMuzzleAveragePosition, rotation, 1).transform.SetParent(base.transform);
-            Wave s = new Wave
+            MainPlugin.SpawnFX(VegetaAssets.YellowKiBlastFireFX, centreHandsPosition, rotation, 1).transform.SetParent(base.transform);
+            Wave wave = new Wave
             {
                 amplitude = 0.12f,
                 frequency = 50f,
                 cycleOffset = 0f
             };
-            ShakeEmitter.CreateSimpleShakeEmitter(base.transform.position, s, 0.1f, 100f, true);
+            ShakeEmitter.CreateSimpleShakeEmitter(base.transform.position, wave, 0.1f, 100f, true);
         }
         public override void OnEnter()
         {

@@ -173,7 +173,7 @@ namespace NS_Vegeta
                 {
                     // Movement halts when any enemy hurtbox is within the grounded radius of the
                     // body, so the character stops at the target instead of flying through it.
-                    Vector3 a = GetAimRayDirection() * ((ShouldStopMoving()) ? 0f : Mathf.Max(m_skillMovementSpeed, characterBody.moveSpeed));
+                    Vector3 velocity = GetAimRayDirection() * ((ShouldStopMoving()) ? 0f : Mathf.Max(m_skillMovementSpeed, characterBody.moveSpeed));
                     if (m_attackTimer > 0f)
                     {
                         // The timer is scaled by the halved attack speed, so with 0.1 seconds base
@@ -203,9 +203,9 @@ namespace NS_Vegeta
                     // takes the finishing branch.
                     if(fixedAge >= m_minTimeExecuting)
                     {
-                        OnNiagraPummlFinish();
+                        OnNiagraPummelFinish();
                     }
-                    base.characterMotor.velocity = a;
+                    base.characterMotor.velocity = velocity;
                 }
             }
             else if (isAuthority)
@@ -254,7 +254,7 @@ namespace NS_Vegeta
                 $"\nFinishing it off with a powerful blow, Dealing {MainPlugin.CreateDamageDescription((m_damagePerHitPercent * m_finalHitDamageMult * 100f).ToString())}!";
         }
 
-        private void OnNiagraPummlFinish()
+        private void OnNiagraPummelFinish()
         {
             m_shouldFinish = true;
             m_timeFinished = Time.time;
@@ -280,13 +280,12 @@ namespace NS_Vegeta
         {
             bool hitSomething = false;
                         
-            Vector3 summonAimDirection = GetAimRayDirection();
-            summonAimDirection.y = 0;
-            Vector3 groundSurfacePosition = transform.position;
+            Vector3 aimDirection = GetAimRayDirection();
+            aimDirection.y = 0;
 
             // Random roll around the forward axis varies each swing effect.
-            Quaternion rotation = Quaternion.LookRotation(summonAimDirection, Vector3.up) * Quaternion.Euler(0, 0, UnityEngine.Random.Range(0, 360));
-            MainPlugin.SpawnFX(BaseAssets.PrimaryAttackFX, groundSurfacePosition, rotation, 2f).transform.SetParent(base.transform);
+            Quaternion rotation = Quaternion.LookRotation(aimDirection, Vector3.up) * Quaternion.Euler(0, 0, UnityEngine.Random.Range(0, 360));
+            MainPlugin.SpawnFX(BaseAssets.PrimaryAttackFX, transform.position, rotation, 2f).transform.SetParent(base.transform);
 
             // Hits are centred one unit ahead of the facing direction, while the vertical filter
             // in CollectEnemies still measures from the body.
@@ -301,45 +300,38 @@ namespace NS_Vegeta
         }
         private Collider[] CollectEnemies(float radius, Vector3 position, float maxYDiff)
         {
-            Vector3 vector = position;
-            float radius6 = radius;
-            LayerIndex mask = LayerIndex.entityPrecise;
             // Keeps colliders whose closest point lies within maxYDiff of the body's height, so
             // targets far above or below inside the sphere are ignored.
-            Collider[] array = Physics.OverlapSphere(vector, radius6, mask.mask).Where(x => Mathf.Abs(x.ClosestPoint(transform.position).y - transform.position.y) <= maxYDiff).ToArray();
-
-            return array;
+            return Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask).Where(x => Mathf.Abs(x.ClosestPoint(transform.position).y - transform.position.y) <= maxYDiff).ToArray();
         }
 
         private bool ColliderDamage(Collider[] array, float damageMulti, float coeff)
         {
-
-            bool result;
             IEnumerable<Collider> enumerable = array.Where(x => x.GetComponent<HurtBox>() != null);
             List<HurtBoxGroup> list = new List<HurtBoxGroup>();
 
             foreach (Collider collider in enumerable)
             {
-                HurtBox hurtBox2 = collider.GetComponentInChildren<HurtBox>();
+                HurtBox hurtBox = collider.GetComponentInChildren<HurtBox>();
                 // Skips the character's own health component.
-                if (!(hurtBox2 == null) && !(hurtBox2.healthComponent == healthComponent))
+                if (!(hurtBox == null) && !(hurtBox.healthComponent == healthComponent))
                 {
                     // One damage instance per hurtbox group per call, so an enemy with several
                     // colliders is hit once per strike.
-                    if (list.Where(x => x == hurtBox2.hurtBoxGroup).Count() <= 0)
+                    if (list.Where(x => x == hurtBox.hurtBoxGroup).Count() <= 0)
                     {
-                        if (hurtBox2.teamIndex != teamComponent.teamIndex)
+                        if (hurtBox.teamIndex != teamComponent.teamIndex)
                         {
-                            list.Add(hurtBox2.hurtBoxGroup);
+                            list.Add(hurtBox.hurtBoxGroup);
                             DamageInfo damageInfo = new DamageInfo();
                             damageInfo.damage = damageStat * damageMulti;
                             damageInfo.attacker = base.gameObject;
                             damageInfo.procCoefficient = coeff;
-                            damageInfo.position = hurtBox2.transform.position;
+                            damageInfo.position = hurtBox.transform.position;
                             damageInfo.crit = RollCrit();
-                            GetNetworkHandler().ApplyDamageNetworked(damageInfo, hurtBox2.healthComponent.gameObject);
+                            GetNetworkHandler().ApplyDamageNetworked(damageInfo, hurtBox.healthComponent.gameObject);
 
-                            Vector3 fxPoint = hurtBox2.collider.ClosestPoint(transform.position);
+                            Vector3 fxPoint = hurtBox.collider.ClosestPoint(transform.position);
                             MainPlugin.SpawnFX(BaseAssets.HitFX, fxPoint, Quaternion.identity);
                         }
                     }
@@ -347,13 +339,9 @@ namespace NS_Vegeta
             }
             if (list == null)
             {
-                result = false;
+                return false;
             }
-            else
-            {
-                result = (list.Count() > 0);
-            }
-            return result;
+            return list.Count() > 0;
         }
 
         public override void OnExit()

@@ -144,9 +144,7 @@ namespace NS_Vegeta
                             // volume. A volume of 16 gives 2 units above the target, so larger
                             // enemies get a higher perch.
                             float offset = Mathf.Pow(m_hitTarget.volume, 0.25f);
-                            Vector3 vector = Vector3.zero;
-                            
-                            m_offsetPositionForP2 = new Vector3(0f, offset, 0f) + vector;
+                            m_offsetPositionForP2 = new Vector3(0f, offset, 0f);
                             DoTeleport(Vector3.zero, m_hitTarget.transform.position + m_offsetPositionForP2);
                             m_characterModelSwap.Invoke("RemoveHideBodyCounter", 0.1f);
 
@@ -257,10 +255,7 @@ namespace NS_Vegeta
 
         private Collider[] CollectEnemies(float radius, Vector3 position, float maxYDiff)
         {
-            Vector3 vector = position;
-            float radius2 = radius + 0f;
-            LayerIndex entityPrecise = LayerIndex.entityPrecise;
-            Collider[] array = Physics.OverlapSphere(vector, radius2, entityPrecise.mask);
+            Collider[] array = Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask);
             // This keeps only colliders whose nearest point is within maxYDiff vertically of the
             // character, which excludes enemies far above or below.
             return array.Where(x => 
@@ -278,7 +273,6 @@ namespace NS_Vegeta
                 // takes at most one hit per call.
                 if (!(hurtBox == null) && !(hurtBox.healthComponent == base.healthComponent) && list.Where((HurtBoxGroup x) => x == hurtBox.hurtBoxGroup).Count() <= 0 && hurtBox.teamIndex != base.teamComponent.teamIndex)
                 {
-                    HealthComponent healthComponent = hurtBox.healthComponent;
                     list.Add(hurtBox.hurtBoxGroup);
                     DamageInfo damageInfo = new DamageInfo();
                     damageInfo.damage = damageStat * damageMulti;
@@ -287,17 +281,17 @@ namespace NS_Vegeta
                     damageInfo.position = hurtBox.transform.position;
                     damageInfo.crit = RollCrit();
                     damageInfo.damageType = DamageType.Stun1s;
-                    float num = 2800f;
-                    num *= yAxisMult;
-                    float num2 = hurtBox.healthComponent.GetComponent<Rigidbody>().mass;
+                    float force = 2800f;
+                    force *= yAxisMult;
+                    float mass = hurtBox.healthComponent.GetComponent<Rigidbody>().mass;
                     // Force scales with target mass. A mass of 100 with multiplier 1 gives 2800
                     // upward, while multiplier -2.5 gives 7000 downward.
-                    num *= num2 / 100f;
+                    force *= mass / 100f;
                     if (hurtBox.healthComponent.body.isChampion)
                     {
-                        num = 0f;
+                        force = 0f;
                     }
-                    damageInfo.force = new Vector3(0f, 1f, 0f) * num;
+                    damageInfo.force = new Vector3(0f, 1f, 0f) * force;
                     GetNetworkHandler().ApplyDamageNetworked(damageInfo, hurtBox.healthComponent.gameObject);
                     m_possibleHitTargets.Add(hurtBox);
                     Vector3 effectPosition = hurtBox.collider.ClosestPoint(transform.position);
@@ -317,10 +311,9 @@ namespace NS_Vegeta
         {
             Vector3 forward = GetAimRayDirection();
             forward.y = 0f;
-            Vector3 victoryGunMuzzleAveragePosition = transform.position;
             Quaternion rotation = Quaternion.LookRotation(forward, Vector3.up) * Quaternion.Euler(0f, 0f, rotVal);
-            GetNetworkHandler().SpawnFXNetworked(BaseAssets.PrimaryAttackFX, victoryGunMuzzleAveragePosition, rotation, 2f);
-            MainPlugin.SpawnFX(BaseAssets.PrimaryAttackFX, victoryGunMuzzleAveragePosition, rotation, 2).transform.SetParent(base.transform);
+            GetNetworkHandler().SpawnFXNetworked(BaseAssets.PrimaryAttackFX, transform.position, rotation, 2f);
+            MainPlugin.SpawnFX(BaseAssets.PrimaryAttackFX, transform.position, rotation, 2).transform.SetParent(base.transform);
         }
 
         public override void OnExit()

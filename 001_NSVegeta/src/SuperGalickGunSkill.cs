@@ -95,11 +95,11 @@ namespace NS_Vegeta
             base.Update();
             if (isAuthority)
             {
-                Vector3 v = GetAimRayDirection();
+                Vector3 direction = GetAimRayDirection();
                 // Aim rotated 90 degrees about up so the chest faces sideways in the charging
                 // stance, looking at a point 10 units away.
-                v = MainPlugin.RotateAroundPoint(Vector3.zero, v, Quaternion.Euler(0, 90, 0));
-                this.m_characterModelSwap.SetChestTargetLookAt(base.transform.position + v * 10f);
+                direction = MainPlugin.RotateAroundPoint(Vector3.zero, direction, Quaternion.Euler(0, 90, 0));
+                this.m_characterModelSwap.SetChestTargetLookAt(base.transform.position + direction * 10f);
 
                 // Voice plays once, 1.5 seconds before the minimum charge ends, at 4.5 seconds.
                 if (!m_preFireVoicePlayed && fixedAge > m_beamChargeValues.beamMinChargeTime - 1.5f)

@@ -126,21 +126,20 @@ namespace NS_Vegeta
         protected override void RegisterSkills(GameObject characterPrefab, SkillLocator locator)
         {
             // Initialise all the skills.
-            SkillFamily s = locator.primary.skillFamily;
-            // The slots hold several variants: secondary (x) and special (af) each get two skills
-            // below.
-            SkillFamily x = locator.secondary.skillFamily;
-            SkillFamily y = locator.utility.skillFamily;
-            SkillFamily af = locator.special.skillFamily;
+            SkillFamily primary = locator.primary.skillFamily;
+            // The slots hold several variants: secondary and special each get two skills below.
+            SkillFamily secondary = locator.secondary.skillFamily;
+            SkillFamily utility = locator.utility.skillFamily;
+            SkillFamily special = locator.special.skillFamily;
 
             // The last argument takes each skill's BaseKiCost where one exists, so the literal
             // numbers sit in the same slot.
-            Register_Skill(s, typeof(VegetaMeleeStrikeSkill), "Melee Strike", VegetaMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon, false, 0f);
-            Register_Skill(x, typeof(ContinuousEnergyBlastSkill), "Continuous Energy Blast", ContinuousEnergyBlastSkill.GetSkillDescription(), BaseAssets.KiBlastBarrageSkillIcon, false, ContinuousEnergyBlastSkill.BaseKiCost);
-            Register_Skill(x, typeof(SledgehammerSkill), "Rising Sledgehammer", SledgehammerSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, true, 30f);
-            Register_Skill(y, typeof(VegetaKichargeSkill), "Empowered Ki Charge", VegetaKichargeSkill.GetSkillDescription(), BaseAssets.KiChargeSkillIcon, false, 0f);
-            Register_Skill(af, typeof(GalickGunSkill), "Galick Gun", GalickGunSkill.GetSkillDescription(), VegetaAssets.GalickGunSkillIcon, false, 40f);
-            Register_Skill(af, typeof(GalaxyBreakerSkill), "Galaxy Breaker", GalaxyBreakerSkill.GetSkillDescription(), VegetaAssets.GalaxyBreakerSkillIcon, false, 100f);
+            Register_Skill(primary, typeof(VegetaMeleeStrikeSkill), "Melee Strike", VegetaMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon, false, 0f);
+            Register_Skill(secondary, typeof(ContinuousEnergyBlastSkill), "Continuous Energy Blast", ContinuousEnergyBlastSkill.GetSkillDescription(), BaseAssets.KiBlastBarrageSkillIcon, false, ContinuousEnergyBlastSkill.BaseKiCost);
+            Register_Skill(secondary, typeof(SledgehammerSkill), "Rising Sledgehammer", SledgehammerSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, true, 30f);
+            Register_Skill(utility, typeof(VegetaKichargeSkill), "Empowered Ki Charge", VegetaKichargeSkill.GetSkillDescription(), BaseAssets.KiChargeSkillIcon, false, 0f);
+            Register_Skill(special, typeof(GalickGunSkill), "Galick Gun", GalickGunSkill.GetSkillDescription(), VegetaAssets.GalickGunSkillIcon, false, 40f);
+            Register_Skill(special, typeof(GalaxyBreakerSkill), "Galaxy Breaker", GalaxyBreakerSkill.GetSkillDescription(), VegetaAssets.GalaxyBreakerSkillIcon, false, 100f);
 
             // The prefab must carry a CharacterModSkillsHandler when this flag is on, or the
             // lookup below returns null and the registrations throw.

@@ -7,29 +7,29 @@ namespace NS_Vegeta {
 			// Unlisted transformations leave the sound id at 0, which is still sent over the
 			// network.
 			if (mTState is MainTransformationState) {
-				uint txtInsert = 0;
+				uint soundID = 0;
 				switch (mTState.GetName()) {
 					case "Super Saiyan":
-						txtInsert = VegetaSounds.vgt_first_ssj;
+						soundID = VegetaSounds.vgt_first_ssj;
 						break;
 					case "Ascended Super Saiyan":
-						txtInsert = VegetaSounds.vgt_first_assj;
+						soundID = VegetaSounds.vgt_first_assj;
 						break;
 					case "Super Saiyan God":
-						txtInsert = VegetaSounds.vgt_first_ssg;
+						soundID = VegetaSounds.vgt_first_ssg;
 						break;
 					case "Super Saiyan Blue":
-						txtInsert = VegetaSounds.vgt_first_ssb;
+						soundID = VegetaSounds.vgt_first_ssb;
 						break;
 					case "Super Saiyan Blue Evolved":
-						txtInsert = VegetaSounds.vgt_first_ssbe;
+						soundID = VegetaSounds.vgt_first_ssbe;
 						break;
 					case "Super Saiyan 4":
-						txtInsert = VegetaSounds.vgt_first_ssj4;
+						soundID = VegetaSounds.vgt_first_ssj4;
 						break;
 
 				}
-				GetNetworkHandler().PlaySoundNetworked(gameObject, txtInsert, 100, true);
+				GetNetworkHandler().PlaySoundNetworked(gameObject, soundID, 100, true);
 			}
 		}
 

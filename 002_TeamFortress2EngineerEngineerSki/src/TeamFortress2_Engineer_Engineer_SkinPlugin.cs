@@ -94,7 +94,7 @@ namespace TeamFortress2_Engineer_Engineer_Skin
             try
             {
                 GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
-                Renderer[] rendererInfos = bodyPrefab.GetComponentsInChildren<Renderer>(true);
+                Renderer[] renderers = bodyPrefab.GetComponentsInChildren<Renderer>(true);
                 ModelSkinController skinController = bodyPrefab.GetComponentInChildren<ModelSkinController>();
                 GameObject rootObject = skinController.gameObject;
                 LoadoutAPI.SkinDefInfo skinDefInfo = new LoadoutAPI.SkinDefInfo
@@ -113,7 +113,7 @@ namespace TeamFortress2_Engineer_Engineer_Skin
                     defaultMaterial = assetBundle.LoadAsset<UnityEngine.Material>("Assets/engitf2/matSentry.mat"),
                     defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                     ignoreOverlays = false,
-                    renderer = rendererInfos[0]
+                    renderer = renderers[0]
                 }
                     },
                     MeshReplacements = new SkinDef.MeshReplacement[]
@@ -121,7 +121,7 @@ namespace TeamFortress2_Engineer_Engineer_Skin
                 new SkinDef.MeshReplacement
                 {
                     mesh = assetBundle.LoadAsset<Mesh>("Assets/engitf2/EngiTurretMesh.mesh"),
-                    renderer = rendererInfos[0]
+                    renderer = renderers[0]
                 }
                     },
                     MinionSkinReplacements = new SkinDef.MinionSkinReplacement[0],
@@ -154,7 +154,7 @@ namespace TeamFortress2_Engineer_Engineer_Skin
             try
             {
                 GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
-                Renderer[] rendererInfos = bodyPrefab.GetComponentsInChildren<Renderer>(true);
+                Renderer[] renderers = bodyPrefab.GetComponentsInChildren<Renderer>(true);
                 ModelSkinController skinController = bodyPrefab.GetComponentInChildren<ModelSkinController>();
                 GameObject rootObject = skinController.gameObject;
                 LoadoutAPI.SkinDefInfo skinDefInfo = new LoadoutAPI.SkinDefInfo
@@ -173,7 +173,7 @@ namespace TeamFortress2_Engineer_Engineer_Skin
                     defaultMaterial = assetBundle.LoadAsset<UnityEngine.Material>("Assets/engitf2/matEngi.mat"),
                     defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                     ignoreOverlays = false,
-                    renderer = rendererInfos[4]
+                    renderer = renderers[4]
                 }
                     },
                     MeshReplacements = new SkinDef.MeshReplacement[]
@@ -181,7 +181,7 @@ namespace TeamFortress2_Engineer_Engineer_Skin
                 new SkinDef.MeshReplacement
                 {
                     mesh = assetBundle.LoadAsset<Mesh>("Assets/engitf2/EngiMesh.mesh"),
-                    renderer = rendererInfos[4]
+                    renderer = renderers[4]
                 }
                     },
                     MinionSkinReplacements = new SkinDef.MinionSkinReplacement[]
