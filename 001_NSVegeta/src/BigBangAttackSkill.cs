@@ -155,9 +155,8 @@ namespace NS_Vegeta
                     // directly.
                     aimDir = MainPlugin.RotateAroundPoint(Vector3.zero, aimDir, Quaternion.Euler(new Vector3(0, 45f, 0)));
 
-                    // The look target is placed 10 units out along the rotated aim, reusing the
-                    // explosion radius constant as that distance.
-                    m_characterModelSwap.SetChestTargetLookAt(transform.position + (aimDir * ProjectileExplosionCollisionRadius));
+                    // The look target is placed 10 units out along the rotated aim.
+                    m_characterModelSwap.SetChestTargetLookAt(transform.position + (aimDir * 10f));
 
                     characterDirection.moveVector = GetAimRayDirection();
 

@@ -160,7 +160,7 @@ namespace NS_Vegeta
                 m_canBeStunned = false;
 
                 //animation
-                PlaySkillAnimationNetworked("FinalExplosion_Skill_0", HitTimerMax);
+                PlaySkillAnimationNetworked("FinalExplosion_Skill_0", 0.1f);
 
                 AddGravityDisableCounter();
 
@@ -270,7 +270,7 @@ namespace NS_Vegeta
 
                     base.GetNetworkHandler().PlaySoundNetworked(gameObject, VegetaSounds.vgt_finalexplosion_scream, 100, true);
 
-                    PlaySkillAnimationNetworked("FinalExplosion_Skill_1", HitTimerMax);
+                    PlaySkillAnimationNetworked("FinalExplosion_Skill_1", 0.1f);
                 }
             }
 
@@ -307,7 +307,7 @@ namespace NS_Vegeta
 
             if (isAuthority)
             {
-                PlaySkillAnimationNetworked("Idle", HitTimerMax);
+                PlaySkillAnimationNetworked("Idle", 0.1f);
                 m_characterModelSwap.SetChestTargetLookAt(Vector3.zero);
 
                 RemoveGravityDisableCounter();

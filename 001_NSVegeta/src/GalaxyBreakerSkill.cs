@@ -35,7 +35,7 @@ namespace NS_Vegeta
             m_beamChargeValues.canAimDuringCharge = false;
 
             m_beamFireValuesToSend.beamDuration = 1.8f;
-            m_beamFireValuesToSend.beamBaseRange = GalaxyBreakerSkill.BaseKiCost;
+            m_beamFireValuesToSend.beamBaseRange = 100f;
             m_beamFireValuesToSend.beamBaseRadius = 3.5f;
             m_beamFireValuesToSend.beamRadiusChargeAdd = 3.5f;
             m_beamFireValuesToSend.beamDamageChargeAddMult = GalaxyBreakerSkill.skillDamagePerChargeMult;
@@ -90,7 +90,7 @@ namespace NS_Vegeta
                 
             }
             // This shake lasts for the whole charge and is destroyed in OnExit.
-            m_currentShake = MainPlugin.CreateCameraShake(base.transform.position, 999, GalaxyBreakerSkill.BaseKiCost, 0.2f, 180f, 0f, false);
+            m_currentShake = MainPlugin.CreateCameraShake(base.transform.position, 999, 100f, 0.2f, 180f, 0f, false);
         }
 
         public override void Update()

@@ -27,9 +27,8 @@ namespace NS_Vegeta
             m_beamChargeValues.beamChargeSoundEventID = BaseSounds.kamehameha_charge;
             m_beamChargeValues.beamChargeVoiceSoundEventID = VegetaSounds.vgt_galickgun_voices;
             m_beamChargeValues.chargeFX = VegetaAssets.GalickGunChargeFX;
-            // The drain starts at 15 Ki per second, which is the same value as the base damage
-            // multiplier, and increases by 30 per second of charging.
-            m_beamChargeValues.baseKiDrainPerSecond = skillBaseDamageMult;
+            // The drain starts at 15 Ki per second and increases by 30 per second of charging.
+            m_beamChargeValues.baseKiDrainPerSecond = 15f;
             m_beamChargeValues.addKiDrainPerSecond = 30f;
 
             m_beamFireValuesToSend.beamDuration = 2f;

@@ -63,8 +63,7 @@ namespace NS_Vegeta
         private bool m_appliedfinalHit;
 
         /// <summary>
-        /// The one-second windup in Update uses a literal 1f rather than this constant, so changing
-        /// this alone does not move the windup.
+        /// Length of the windup before the strikes start.
         /// </summary>
         private const float m_startStrikeTime = 1f;
 
@@ -137,7 +136,7 @@ namespace NS_Vegeta
             
             // During the windup the authority zeroes velocity every frame and nothing else runs,
             // so strikes and the attack voice start only after one second.
-            if (base.fixedAge < 1f)
+            if (base.fixedAge < m_startStrikeTime)
             {
                 if (base.isAuthority)
                 {

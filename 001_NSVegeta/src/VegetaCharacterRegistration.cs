@@ -132,14 +132,13 @@ namespace NS_Vegeta
             SkillFamily utility = locator.utility.skillFamily;
             SkillFamily special = locator.special.skillFamily;
 
-            // The last argument takes each skill's BaseKiCost where one exists, so the literal
-            // numbers sit in the same slot.
+            // The last argument is each skill's Ki cost.
             Register_Skill(primary, typeof(VegetaMeleeStrikeSkill), "Melee Strike", VegetaMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon, false, 0f);
             Register_Skill(secondary, typeof(ContinuousEnergyBlastSkill), "Continuous Energy Blast", ContinuousEnergyBlastSkill.GetSkillDescription(), BaseAssets.KiBlastBarrageSkillIcon, false, ContinuousEnergyBlastSkill.BaseKiCost);
-            Register_Skill(secondary, typeof(SledgehammerSkill), "Rising Sledgehammer", SledgehammerSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, true, 30f);
+            Register_Skill(secondary, typeof(SledgehammerSkill), "Rising Sledgehammer", SledgehammerSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, true, SledgehammerSkill.BaseKiCost);
             Register_Skill(utility, typeof(VegetaKichargeSkill), "Empowered Ki Charge", VegetaKichargeSkill.GetSkillDescription(), BaseAssets.KiChargeSkillIcon, false, 0f);
-            Register_Skill(special, typeof(GalickGunSkill), "Galick Gun", GalickGunSkill.GetSkillDescription(), VegetaAssets.GalickGunSkillIcon, false, 40f);
-            Register_Skill(special, typeof(GalaxyBreakerSkill), "Galaxy Breaker", GalaxyBreakerSkill.GetSkillDescription(), VegetaAssets.GalaxyBreakerSkillIcon, false, 100f);
+            Register_Skill(special, typeof(GalickGunSkill), "Galick Gun", GalickGunSkill.GetSkillDescription(), VegetaAssets.GalickGunSkillIcon, false, GalickGunSkill.BaseKiCost);
+            Register_Skill(special, typeof(GalaxyBreakerSkill), "Galaxy Breaker", GalaxyBreakerSkill.GetSkillDescription(), VegetaAssets.GalaxyBreakerSkillIcon, false, GalaxyBreakerSkill.BaseKiCost);
 
             // The prefab must carry a CharacterModSkillsHandler when this flag is on, or the
             // lookup below returns null and the registrations throw.
@@ -149,7 +148,7 @@ namespace NS_Vegeta
                 
                 // Special skills
                 Register_Skill(CharacterModSkillsHandlerComponent.ultimate.skillFamily, typeof(BigBangAttackSkill), BigBangAttackSkill.SkillName,
-                    BigBangAttackSkill.GetSkillDescription(), VegetaAssets.BigBangAttackIcon, true, 60f);
+                    BigBangAttackSkill.GetSkillDescription(), VegetaAssets.BigBangAttackIcon, true, BigBangAttackSkill.BaseKiCost);
 
                 // All ultimates share one skill family, so they are alternative choices rather
                 // than separate slots.
@@ -157,7 +156,7 @@ namespace NS_Vegeta
                     FinalFlashSkill.GetSkillDescription(), VegetaAssets.FinalFlashIcon, true, FinalFlashSkill.BaseKiCost);
 
                 Register_Skill(CharacterModSkillsHandlerComponent.ultimate.skillFamily, typeof(FinalExplosionSkill), FinalExplosionSkill.SkillName,
-                    FinalExplosionSkill.GetSkillDescription(), VegetaAssets.FinalExplosionIcon, true, 200f);
+                    FinalExplosionSkill.GetSkillDescription(), VegetaAssets.FinalExplosionIcon, true, FinalExplosionSkill.BaseKiCost);
 
                 Register_Skill(CharacterModSkillsHandlerComponent.ultimate.skillFamily, typeof(ProminenceFlashSkill), "Prominence Flash",
                     ProminenceFlashSkill.GetSkillDescription(), VegetaAssets.ProminenceFlashIcon, true, ProminenceFlashSkill.BaseKiCost);
@@ -167,10 +166,10 @@ namespace NS_Vegeta
 
                 // Reuses the Final Explosion icon; no separate icon is loaded for this skill.
                 Register_Skill(CharacterModSkillsHandlerComponent.ultimate.skillFamily, typeof(FullPowerFinalExplosionSkill), FullPowerFinalExplosionSkill.SkillName,
-                    FullPowerFinalExplosionSkill.GetSkillDescription(), VegetaAssets.FinalExplosionIcon, true, 400f);
+                    FullPowerFinalExplosionSkill.GetSkillDescription(), VegetaAssets.FinalExplosionIcon, true, FullPowerFinalExplosionSkill.BaseKiCost);
 
                 Register_Skill(CharacterModSkillsHandlerComponent.ultimate.skillFamily, typeof(FinalShineAttackSkill), "Final Shine Attack",
-                    FinalShineAttackSkill.GetSkillDescription(), VegetaAssets.FinalShineAttackSkillIcon, true, 80f);
+                    FinalShineAttackSkill.GetSkillDescription(), VegetaAssets.FinalShineAttackSkillIcon, true, FinalShineAttackSkill.BaseKiCost);
             }
         }
 
