@@ -206,7 +206,6 @@ namespace RoR2.Skills
         public struct Variant
         {
             public SkillDef skillDef;
-            public string unlockableName;
         }
 
         public Variant[] variants = new Variant[0];
